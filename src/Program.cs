@@ -22,7 +22,7 @@ namespace pubconvert
 
             try
             {
-                FileStream file_in = new FileStream(fileIn, FileMode.Open);
+                using FileStream file_in = new FileStream(fileIn, FileMode.Open);
                 BinaryReader reader = new BinaryReader(file_in);
             
                 // First byte gives the byte width of both modulus and exponent, so at most 255
@@ -30,11 +30,12 @@ namespace pubconvert
                 modLength = reader.ReadByte();
                 modulus = new byte[modLength];
                 // ReadBytes returns fewer bytes at end of file without throwing, so a short file
-                // gives a shorter array.
+                // gives a shorter array, refused below.
                 modulus = reader.ReadBytes(modLength);
                 exponent = new byte[modLength];
                 exponent = reader.ReadBytes(modLength);
                 file_in.Close();
+                if (exponent.Length != modLength) throw new EndOfStreamException();
             }
             catch
             {
@@ -87,7 +88,7 @@ namespace pubconvert
 
             try
             {
-                FileStream file_in = new FileStream(fileIn, FileMode.Open);
+                using FileStream file_in = new FileStream(fileIn, FileMode.Open);
                 BinaryReader reader = new BinaryReader(file_in);
 
                 // Skips a fixed 24-byte header (4*5+4) so the next byte read is the modulus
@@ -97,6 +98,7 @@ namespace pubconvert
                 modulus = new byte[length];
                 modulus = reader.ReadBytes(length);
                 file_in.Close();
+                if (modulus.Length != length) throw new EndOfStreamException();
             }
             catch
             {
@@ -106,7 +108,7 @@ namespace pubconvert
 
             try
             {
-                FileStream file_out = new FileStream(fileOut, FileMode.Create);
+                using FileStream file_out = new FileStream(fileOut, FileMode.Create);
                 BinaryWriter writer = new BinaryWriter(file_out);
                 // write length and modulus
                 writer.Write(length);

@@ -52,6 +52,8 @@ namespace pubconvert.Tests
             string output = Path.Combine(dir, "key.step");
             Assert.Equal("", Run("-tostep", input, output));
             Assert.Equal(new byte[] { 0, 3, 1, 2, 3 }, File.ReadAllBytes(output));
+            string truncated = Write("short.pub", new byte[] { 3, 1, 2, 3, 0, 0 });
+            Assert.Equal("Failed to parse input file" + Environment.NewLine, Run("-tostep", truncated, output));
         }
 
         [Fact]
