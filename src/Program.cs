@@ -28,11 +28,9 @@ namespace pubconvert
                 // First byte gives the byte width of both modulus and exponent, so at most 255
                 // bytes each.
                 modLength = reader.ReadByte();
-                modulus = new byte[modLength];
                 // ReadBytes returns fewer bytes at end of file without throwing, so a short file
                 // gives a shorter array, refused below.
                 modulus = reader.ReadBytes(modLength);
-                exponent = new byte[modLength];
                 exponent = reader.ReadBytes(modLength);
                 file_in.Close();
                 if (exponent.Length != modLength) throw new EndOfStreamException();
@@ -93,9 +91,8 @@ namespace pubconvert
 
                 // Skips a fixed 24-byte header (4*5+4) so the next byte read is the modulus
                 // length.
-                reader.ReadBytes((int)(4 * 5 + 4));
+                reader.ReadBytes(4 * 5 + 4);
                 length = reader.ReadByte();
-                modulus = new byte[length];
                 modulus = reader.ReadBytes(length);
                 file_in.Close();
                 if (modulus.Length != length) throw new EndOfStreamException();
