@@ -82,7 +82,7 @@ namespace pubconvert
             byte length = 0;
             byte[] modulus = null;
             byte[] exponent = null;
-            byte end_length = 0;
+            byte padding = 0;
 
             try
             {
@@ -121,12 +121,12 @@ namespace pubconvert
                 exponent[length - 1] = 3;
                 // write exponent
                 writer.Write(exponent);
-                // Padding count is length*3.5 rounded down plus one when fractional; for length
+                // Padding count is length*3.5 rounded down; for length
                 // 128 this writes 448 zero bytes, for length 3 it writes 10.
                 for (int i = 1; i <= length * 3.5; i++)
                 {
                     // write padding
-                    writer.Write(end_length);
+                    writer.Write(padding);
                 }
                 file_out.Close();
             }
